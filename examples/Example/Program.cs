@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Windows.Forms;
-using Elbelor.Libs;
 using Npgsql;
 
 namespace Elbelor.Libs.Example
@@ -15,11 +14,6 @@ namespace Elbelor.Libs.Example
 	{
 		public static int Main(string[] args)
 		{
-			if(args.Length != 6)
-			{
-				Console.WriteLine("usage: Example.exe host database user password query csvfile");
-				return 2;
-			}
 			libnpgsql lib = new libnpgsql();
 			lib.StrDbHost = args[0];
 			lib.StrDbName = args[1];

@@ -3,8 +3,6 @@ using System.Data;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
-using Elbelor.Libs;
-using Npgsql;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
