@@ -11,6 +11,8 @@ namespace Elbelor.Libs
 	{
 		private const string STR_CREATECONNECTIONERR_MSG = "接続に必要な情報が設定されていません。サーバ名・データベース名・ユーザー名・パスワードが指定されているか確認してください。";
 		private const string STR_NOTCREATECONNECTION_MSG = "コネクションが生成されていません。";
+		//CSV で引用符が必要な文字
+		private static readonly char[] CSV_QUOTE_CHARS = new char[]{',', '"', '\r', '\n'};
 
 		public static string STR_ERMSG_TITLE = "libnpgsql エラー";
 
@@ -132,10 +134,6 @@ namespace Elbelor.Libs
 		{
 			try
 			{
-				// NpCon is replaced on every call, even when validation fails, so Create_Command
-				// afterwards still sees a non-null connection.
-				NpCon = new NpgsqlConnection();
-
 				if(_strDbHost == string.Empty ||
 					_strDbName == string.Empty ||
 					_strDbUser == string.Empty ||
@@ -155,6 +153,7 @@ namespace Elbelor.Libs
 				_strCon = _strCon + ";Password=" + _strDbPwd;
 				_strCon = _strCon + ";Port=" + _strDbPort;
 				
+				NpCon = new NpgsqlConnection();
 				NpCon.ConnectionString=_strCon;
 				// Opening and closing only tests the settings; the connection is left closed for
 				// later commands to open.
@@ -164,7 +163,6 @@ namespace Elbelor.Libs
 				NpgsqlCommand command = new NpgsqlCommand("set client_encoding=SJIS;",NpCon);
 				command.ExecuteNonQuery();
 
-				NpCon.Close();
 				return true;
 			}
 			catch(NullReferenceException exnull)
@@ -176,6 +174,10 @@ namespace Elbelor.Libs
 			{
 				WriteErrLog("Create_Connection", ex.Message, ex.GetType());
 				return false;
+			}
+			finally
+			{
+				if(null != NpCon)NpCon.Close();
 			}
 		}
 		/// <summary>
@@ -210,8 +212,7 @@ namespace Elbelor.Libs
 
 		/// <summary>
 		/// Writes every row of dv (in view order, with all table columns) as one comma-joined line;
-		/// fields are not escaped, so a value containing a comma, quote or newline changes the
-		/// column count on read.
+		/// a field containing a comma, quote or newline is quoted, with its quotes doubled.
 		/// </summary>
 		public bool ExportCsvForm(System.Data.DataView dv,string strFile,bool addCols, bool addQuotation)
 		{
@@ -240,13 +241,13 @@ namespace Elbelor.Libs
 				{
 					foreach( System.Data.DataColumn dc in dv.Table.Columns)
 					{
-						if(!addQuotation)
+						if(!addQuotation && dc.ColumnName.IndexOfAny(CSV_QUOTE_CHARS) < 0)
 						{
 							strLine = strLine + dc.ColumnName.ToString() + ",";
 						}
 						else
 						{
-							strLine = strLine + "\"" + dc.ColumnName.ToString() + "\",";
+							strLine = strLine + "\"" + dc.ColumnName.ToString().Replace("\"", "\"\"") + "\",";
 						}
 
 					}
@@ -260,13 +261,13 @@ namespace Elbelor.Libs
 				{
 					foreach( System.Data.DataColumn dc in dv.Table.Columns)
 					{
-						if(!addQuotation)
+						if(!addQuotation && dv[i].Row[dc].ToString().IndexOfAny(CSV_QUOTE_CHARS) < 0)
 						{
 							strLine = strLine + dv[i].Row[dc].ToString() + ",";
 						}
 						else
 						{
-							strLine = strLine + "\"" + dv[i].Row[dc].ToString() + "\",";
+							strLine = strLine + "\"" + dv[i].Row[dc].ToString().Replace("\"", "\"\"") + "\",";
 						}
 					}
 					strLine = strLine.Substring(0, strLine.Length - 1);
