@@ -188,8 +188,8 @@ namespace Elbelor.Libs
 		{
 			try
 			{
-				// Only checks that Create_Connection ran, not that it succeeded or that the
-				// connection is open.
+				// Only checks that Create_Connection passed the settings check, not that the server
+				// accepted it or that the connection is open.
 				if(NpCon == null)
 				{
 					throw new System.NullReferenceException(STR_NOTCREATECONNECTION_MSG);
