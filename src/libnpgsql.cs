@@ -134,6 +134,8 @@ namespace Elbelor.Libs
 		{
 			try
 			{
+				NpCon = new NpgsqlConnection();
+
 				if(_strDbHost == string.Empty ||
 					_strDbName == string.Empty ||
 					_strDbUser == string.Empty ||
@@ -141,6 +143,7 @@ namespace Elbelor.Libs
 					_strDbPort == string.Empty ||
 					null == _strDbPort)
 				{
+					NpCon = null;
 					// Missing settings are reported as NullReferenceException so the first catch
 					// logs them with this message.
 					throw new System.NullReferenceException(STR_CREATECONNECTIONERR_MSG);
@@ -153,7 +156,6 @@ namespace Elbelor.Libs
 				_strCon = _strCon + ";Password=" + _strDbPwd;
 				_strCon = _strCon + ";Port=" + _strDbPort;
 				
-				NpCon = new NpgsqlConnection();
 				NpCon.ConnectionString=_strCon;
 				// Opening and closing only tests the settings; the connection is left closed for
 				// later commands to open.
