@@ -245,11 +245,11 @@ namespace Elbelor.Libs
 					{
 						if(!addQuotation && dc.ColumnName.IndexOfAny(CSV_QUOTE_CHARS) < 0)
 						{
-							strLine = strLine + dc.ColumnName.ToString() + ",";
+							strLine = strLine + dc.ColumnName + ",";
 						}
 						else
 						{
-							strLine = strLine + "\"" + dc.ColumnName.ToString().Replace("\"", "\"\"") + "\",";
+							strLine = strLine + "\"" + dc.ColumnName.Replace("\"", "\"\"") + "\",";
 						}
 
 					}
