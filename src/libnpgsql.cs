@@ -75,9 +75,9 @@ namespace Elbelor.Libs
 		/// </summary>
 		/// <param name="strCName">エラー発生クラス名</param>
 		/// <param name="strMsg">エラーメッセージ</param>
-		/// <param name="ex">例外型</param>
+		/// <param name="exType">例外型</param>
 		/// <returns></returns>
-		public bool WriteErrLog(string strCName,string strMsg, System.Type ex)
+		public bool WriteErrLog(string strCName,string strMsg, System.Type exType)
 		{
 			// Each call reads the whole log, appends one row and rewrites the file, so cost grows
 			// with log size and concurrent writers can lose entries.
@@ -109,7 +109,7 @@ namespace Elbelor.Libs
 				newrow["hiduke"] = DateTime.Now;
 				newrow["basyo"] = strCName;
 				newrow["msg"] = strMsg;
-				newrow["extype"] = ex.ToString();
+				newrow["extype"] = exType.ToString();
 				EL_set.tblerror.Rows.Add(newrow);
 				EL_set.WriteXml(strFileName);
 
